@@ -71,14 +71,28 @@ namespace MUValidarAssinaturaNFe
 
             SignedXml signXml = new SignedXml(_doc);
             XmlNodeList nodeList = _doc.GetElementsByTagName("Signature");
+
+            if (nodeList.Count == 0)
+            {
+                return false;
+            }
+
             signXml.LoadXml((XmlElement)nodeList[0]);
 
             IEnumerator rsaKeyEnumerator;
 
             rsaKeyEnumerator = signXml.KeyInfo.GetEnumerator();
-            rsaKeyEnumerator.MoveNext();
+            if (!rsaKeyEnumerator.MoveNext())
+            {
+                return false;
+            }
 
-            KeyInfoX509Data x509Data = (KeyInfoX509Data)rsaKeyEnumerator.Current;
+            KeyInfoX509Data x509Data = rsaKeyEnumerator.Current as KeyInfoX509Data;
+
+            if (x509Data == null || x509Data.Certificates == null)
+            {
+                return false;
+            }
 
             X509Certificate2 key = (X509Certificate2)x509Data.Certificates[0];
 

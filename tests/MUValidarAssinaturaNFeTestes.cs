@@ -10,10 +10,13 @@ public class MUValidarAssinaturaNFeTestes
     MUValidarAssinaturaNFe.MUValidarAssinaturaNFe validador = new MUValidarAssinaturaNFe.MUValidarAssinaturaNFe();
 
     [Fact]
-    public void AssinaturaValidaRetornaTrueEAlteradaRetornaFalse()
+    public void AssinaturaValidaRetornaTrueEAlteradaOuAusenteRetornaFalse()
     {
         var doc = new XmlDocument { PreserveWhitespace = true };
         doc.LoadXml("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\"><NFe><infNFe Id=\"NFe1\"><vNF>10.00</vNF></infNFe></NFe></nfeProc>");
+        string arquivo = Path.GetTempFileName();
+        doc.Save(arquivo);
+        Assert.False(validador.ValidarAssinaturaDigNFe(arquivo));
         var cert = new X509Certificate2("teste.pfx", "");
         var assinatura = new SignedXml(doc) { SigningKey = cert.PrivateKey };
         var referencia = new Reference("#NFe1");
@@ -23,7 +26,6 @@ public class MUValidarAssinaturaNFeTestes
         assinatura.KeyInfo.AddClause(new KeyInfoX509Data(cert));
         assinatura.ComputeSignature();
         doc.DocumentElement.FirstChild.AppendChild(doc.ImportNode(assinatura.GetXml(), true));
-        string arquivo = Path.GetTempFileName();
         doc.Save(arquivo);
 
         Assert.True(validador.ValidarAssinaturaDigNFe(arquivo));
