@@ -57,8 +57,7 @@ namespace MUValidarAssinaturaNFe
         private static bool CheckSignatureNFe(XmlNodeList tagVal)
         {
 
-            XmlNodeList node = tagVal;
-            string xml = node[0].OuterXml.ToString();
+            string xml = tagVal[0].OuterXml;
 
 
             var _doc = new XmlDocument();
