@@ -95,14 +95,7 @@ namespace MUValidarAssinaturaNFe
 
             X509Certificate2 key = (X509Certificate2)x509Data.Certificates[0];
 
-            bool retorno = signXml.CheckSignature(key.PublicKey.Key);
-
-            if (retorno == true)
-            {
-                return true;
-            }
-
-            return false;
+            return signXml.CheckSignature(key.PublicKey.Key);
         }
     }
 }
